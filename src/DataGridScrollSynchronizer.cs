@@ -24,26 +24,36 @@ namespace DataGuitarist
 
         private void DataGrid1_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            Synchronize(e, m_cDataGrid2);
+            Synchronize(m_cDataGrid1, e, m_cDataGrid2);
         }
 
         private void DataGrid2_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            Synchronize(e, m_cDataGrid1);
+            Synchronize(m_cDataGrid2, e, m_cDataGrid1);
         }
 
-        private void Synchronize(ScrollChangedEventArgs e, DataGrid in_cTarget)
+        /// <summary>
+        /// 元のDataGrid自身のスクロールだけを同期させる（編集中のセルのスクロールは対象外）
+        /// </summary>
+        private void Synchronize(DataGrid in_cSource, ScrollChangedEventArgs e, DataGrid in_cTarget)
         {
-            if (SynchronizeDirection.Vertical == Direction && 0 != e.VerticalChange)
+            if (SynchronizeDirection.Vertical == Direction && 0 != e.VerticalChange && e.OriginalSource == GetScrollViewer(in_cSource))
             {
-                // DataGridのテンプレートは Border の中に ScrollViewer を持つ
-                Decorator l_cBorder = VisualTreeHelper.GetChild(in_cTarget, 0) as Decorator;
-                ScrollViewer l_cScroll = (null != l_cBorder) ? l_cBorder.Child as ScrollViewer : null;
+                ScrollViewer l_cScroll = GetScrollViewer(in_cTarget);
                 if (null != l_cScroll && l_cScroll.VerticalOffset != e.VerticalOffset)
                 {
                     l_cScroll.ScrollToVerticalOffset(e.VerticalOffset);
                 }
             }
+        }
+
+        /// <summary>
+        /// DataGridのテンプレートは Border の中に ScrollViewer を持つ
+        /// </summary>
+        private static ScrollViewer GetScrollViewer(DataGrid in_cDataGrid)
+        {
+            Decorator l_cBorder = VisualTreeHelper.GetChild(in_cDataGrid, 0) as Decorator;
+            return (null != l_cBorder) ? l_cBorder.Child as ScrollViewer : null;
         }
     }
 }
