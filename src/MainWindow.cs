@@ -666,9 +666,9 @@ namespace DataGuitarist
         {
             bool l_bStatus = false;
 
-            using (BinaryWriter binw = new BinaryWriter(File.Create(in_FileName)))
+            try
             {
-                try
+                using (BinaryWriter binw = new BinaryWriter(File.Create(in_FileName)))
                 {
                     binw.Write(Encoding.UTF8.GetBytes("MThd"));
                     // Header chunk length, which is always 6 for MThd.
@@ -758,11 +758,11 @@ namespace DataGuitarist
                     }
                     l_bStatus = true;
                 }
-                catch (System.Exception e)
-                {
-                    MessageBox.Show(e.Message);
-                    l_bStatus = false;
-                }
+            }
+            catch (System.Exception e)
+            {
+                MessageBox.Show(e.Message);
+                l_bStatus = false;
             }
 
             // Cleared on success and on failure, so the next export starts from an empty list.
@@ -2190,10 +2190,10 @@ namespace DataGuitarist
                          EPLAYEVENTTYPE.E_AIRPICKRIGHTMUTE == l_FrPivot.l_ePlayEvent)
                     {
                         // Air picks must also end their short note before the next strum, so the
-                        // usable gap shrinks by the unpicked length.
-                        iDiffStart480Tick = iDiffStart480Tick - m_cMidiSetting.m_cUnpickedTick.m_iTickCount;
+                        // usable gap for this string shrinks by the unpicked length.
+                        int iAirPickDiffStart480Tick = iDiffStart480Tick - m_cMidiSetting.m_cUnpickedTick.m_iTickCount;
 
-                        if (iDiffStart480Tick >= arpeggioTick480Value)
+                        if (iAirPickDiffStart480Tick >= arpeggioTick480Value)
                         {
                             if (0 > (in_cPlayTime.m_iLastOutTime + arpeggioTimeValue))
                             {
@@ -2848,7 +2848,11 @@ namespace DataGuitarist
                     else
                     {
                         string l_cString = Convert.ToString(l_cChar);
-                        Int32.TryParse(l_cString, out Value);
+                        int l_iValue;
+                        if (Int32.TryParse(l_cString, out l_iValue))
+                        {
+                            Value = l_iValue;
+                        }
                     }
                     i++;
                     if (2 <= i)
