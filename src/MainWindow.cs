@@ -870,7 +870,7 @@ namespace DataGuitarist
                 // Bytes written = 4 + event length - first used delta index. Example: a note-on
                 // with delta 200 uses delta bytes 2-3 (81 48), giving 4 + 3 - 2 = 5 bytes.
                 writeDataNum = (byte)(4 + bLength - bTimelength);
-                Array.Copy(byteMidiEvent, (int)bTimelength, out_bMidiMessage, 0, writeDataNum);
+                Array.Copy(byteMidiEvent, bTimelength, out_bMidiMessage, 0, writeDataNum);
             }
 
             return (writeDataNum);
@@ -1677,13 +1677,13 @@ namespace DataGuitarist
             {
                 BtLoop.Content = "Loop";
                 BtLoop.FontWeight = FontWeights.Normal;
-                BtLoop.Background = (Brush)Brushes.Gainsboro;
+                BtLoop.Background = Brushes.Gainsboro;
             }
             else
             {
                 BtLoop.Content = "Loop";
                 BtLoop.FontWeight = FontWeights.UltraBold;
-                BtLoop.Background = (Brush)Brushes.LightGreen;
+                BtLoop.Background = Brushes.LightGreen;
             }
         }
         #endregion
@@ -2211,7 +2211,7 @@ namespace DataGuitarist
                                 m_MidiEvent12.m_bStringNo = l_bStrokeOrderStringNo;
                                 m_MidiEvent12.m_eEventType = MidiPlayState.eControlChange;
                                 m_MidiEvent12.m_bChannel = l_bSendMidiCh;
-                                m_MidiEvent12.m_bData1 = (byte)0x01; // ミュート
+                                m_MidiEvent12.m_bData1 = 0x01; // ミュート
                                 if (EPLAYEVENTTYPE.E_AIRPICKRIGHTMUTE == l_FrPivot.l_ePlayEvent)
 
                                 {
@@ -2508,7 +2508,7 @@ namespace DataGuitarist
             // after this tick. Without a marker, no timer callback would arrive to drive further
             // reading.
             bool bPlayStepEnable = false;
-            if (System.Linq.Enumerable.Count(readFretList) == 0x00)
+            if (readFretList.Count == 0x00)
             {
                 int tmpTickCounter = in_cPlayTime.m_iMakeTickCount;
                 int tmpNextPickInterval = 0x00;
@@ -3232,7 +3232,7 @@ namespace DataGuitarist
         /// </summary>
         private int GetStrokeDiffTick480TimeFromTempo(int in_iDiffTick480)
         {
-            float _iReTimetByNewTick = (float)in_iDiffTick480 * m_cPlayState.m_cTempo.m_fInterval / 40;
+            float _iReTimetByNewTick = in_iDiffTick480 * m_cPlayState.m_cTempo.m_fInterval / 40;
             return ((int)_iReTimetByNewTick);
         }
 
