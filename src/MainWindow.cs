@@ -731,15 +731,15 @@ namespace DataGuitarist
                         int iLastTick480 = 0;
                         for (int l_iEventIndex = 0; l_iEventIndex < iListMaxIndex; l_iEventIndex++)
                         {
-                            CNOTEEVENT in_cMidiEvent = m_cNOTEEVENTs[l_iEventIndex];
+                            CNOTEEVENT l_cMidiEvent = m_cNOTEEVENTs[l_iEventIndex];
                             // End-point events are written to every track, because each track
                             // chunk needs its own end-of-track meta event.
-                            if ((chNo == in_cMidiEvent.m_bStringNo) ||
-                                (MidiPlayState.eEndPoint == in_cMidiEvent.m_eEventType))
+                            if ((chNo == l_cMidiEvent.m_bStringNo) ||
+                                (MidiPlayState.eEndPoint == l_cMidiEvent.m_eEventType))
                             {
 
                                 byte[] bTempByteArray = new byte[10];
-                                byte bWriteDataCount = MakeSmfMessage(in_cMidiEvent, ref iLastTick480, ref bTempByteArray);
+                                byte bWriteDataCount = MakeSmfMessage(l_cMidiEvent, ref iLastTick480, ref bTempByteArray);
                                 if (0 < bWriteDataCount)
                                 {
                                     binw.Write(bTempByteArray, 0, bWriteDataCount);
@@ -776,11 +776,11 @@ namespace DataGuitarist
         /// delta, right-aligned, and bytes 4 onward hold the event. Only the used tail of the delta
         /// and the event bytes are copied out.
         /// </summary>
-        private byte MakeSmfMessage(CNOTEEVENT in_cMidiEvent, ref int l_iPreviousTick, ref byte[] out_bMidiMessage)
+        private byte MakeSmfMessage(CNOTEEVENT in_cMidiEvent, ref int ref_iPreviousTick, ref byte[] out_bMidiMessage)
         {
             byte[] byteMidiEvent = new byte[10];
 
-            int iDiffTick = in_cMidiEvent.m_iPlayTick480 - l_iPreviousTick;
+            int iDiffTick = in_cMidiEvent.m_iPlayTick480 - ref_iPreviousTick;
 
             // An event earlier than the previous one in this track is written with delta 0, and
             // the previous tick is not moved back, so later deltas stay measured from the latest
@@ -791,7 +791,7 @@ namespace DataGuitarist
             }
             else
             {
-                l_iPreviousTick = in_cMidiEvent.m_iPlayTick480;
+                ref_iPreviousTick = in_cMidiEvent.m_iPlayTick480;
 
             }
 
@@ -1028,14 +1028,14 @@ namespace DataGuitarist
         /// </summary>
         private void SetPlayStopListAdd(CPlayTime in_cPlayTime, ref List<CNOTEEVENT> ref_MidiEventList)
         {
-            CNOTEEVENT m_cMidiEvent = new CNOTEEVENT();
-            m_cMidiEvent.m_bStringNo = CNOTEEVENT.msc_bControlEvent;
-            m_cMidiEvent.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
+            CNOTEEVENT l_cMidiEvent = new CNOTEEVENT();
+            l_cMidiEvent.m_bStringNo = CNOTEEVENT.msc_bControlEvent;
+            l_cMidiEvent.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
             in_cPlayTime.m_iLastOutTime = in_cPlayTime.m_iLastOutTime + 50;
-            m_cMidiEvent.m_iPlayTime = in_cPlayTime.m_iLastOutTime;
-            m_cMidiEvent.m_eEventType = MidiPlayState.eEndPoint;
-            m_cMidiEvent.m_iPlayTick = in_cPlayTime.m_iMakeTickCount;
-            ref_MidiEventList.Add(m_cMidiEvent);
+            l_cMidiEvent.m_iPlayTime = in_cPlayTime.m_iLastOutTime;
+            l_cMidiEvent.m_eEventType = MidiPlayState.eEndPoint;
+            l_cMidiEvent.m_iPlayTick = in_cPlayTime.m_iMakeTickCount;
+            ref_MidiEventList.Add(l_cMidiEvent);
         }
         private void SendGMGSReset(MidiPlayState in_PlayState, CPlayTime in_cPlayTime, ref List<CNOTEEVENT> ref_MidiEventList)
         {
@@ -1058,26 +1058,26 @@ namespace DataGuitarist
         /// </summary>
         private void SendGSExclusive(EPitchOutType in_ePitchOutType, CPlayTime in_cPlayTime, ref List<CNOTEEVENT> ref_MidiEventList)
         {
-            byte[] byte160 = new byte[16];
-            byte bUsingMidiChannel = GetSendMidiChannelList(ref byte160);
+            byte[] l_bSendMidiChList = new byte[16];
+            byte bUsingMidiChannel = GetSendMidiChannelList(ref l_bSendMidiChList);
             for (byte l_byteMidiChLoop = 0; l_byteMidiChLoop < bUsingMidiChannel; l_byteMidiChLoop++)
             {
-                byte l_bSendMidiCh = byte160[l_byteMidiChLoop];
+                byte l_bSendMidiCh = l_bSendMidiChList[l_byteMidiChLoop];
                 SendBendExclusiveAtChannel(in_ePitchOutType, in_cPlayTime, ref ref_MidiEventList, l_bSendMidiCh);
             }
-            byte160 = null;
+            l_bSendMidiChList = null;
         }
 
         private void SendProgramChange(CPlayTime in_cPlayTime, ref List<CNOTEEVENT> ref_MidiEventList)
         {
-            byte[] byte160 = new byte[16];
-            byte bUsingMidiChannel = GetSendMidiChannelList(ref byte160);
+            byte[] l_bSendMidiChList = new byte[16];
+            byte bUsingMidiChannel = GetSendMidiChannelList(ref l_bSendMidiChList);
             for (byte l_byteMidiChLoop = 0; l_byteMidiChLoop < bUsingMidiChannel; l_byteMidiChLoop++)
             {
-                byte l_bSendMidiCh = byte160[l_byteMidiChLoop];
+                byte l_bSendMidiCh = l_bSendMidiChList[l_byteMidiChLoop];
                 SendProgramChangeAtChannel(in_cPlayTime, ref ref_MidiEventList, l_bSendMidiCh);
             }
-            byte160 = null;
+            l_bSendMidiChList = null;
         }
         /// <summary>
         /// The bend centre is sent only in pitch-bend mode. The other modes do not bend through the
@@ -1085,11 +1085,11 @@ namespace DataGuitarist
         /// </summary>
         private void SendAllSoundOffAndResetAllController(CPlayTime in_cPlayTime, ref List<CNOTEEVENT> ref_MidiEventList)
         {
-            byte[] byte160 = new byte[16];
-            byte bUsingMidiChannel = GetSendMidiChannelList(ref byte160);
+            byte[] l_bSendMidiChList = new byte[16];
+            byte bUsingMidiChannel = GetSendMidiChannelList(ref l_bSendMidiChList);
             for (byte l_byteMidiChLoop = 0; l_byteMidiChLoop < bUsingMidiChannel; l_byteMidiChLoop++)
             {
-                byte l_bSendMidiCh = byte160[l_byteMidiChLoop];
+                byte l_bSendMidiCh = l_bSendMidiChList[l_byteMidiChLoop];
                 if (EPitchOutType.PitchBend == m_cMidiSetting.m_cPitchOutType.m_bPitchOutType)
                 {
                     SendPitchBend0AtChannel(in_cPlayTime, ref ref_MidiEventList, l_bSendMidiCh);
@@ -1097,7 +1097,7 @@ namespace DataGuitarist
                 SendAllSoundOffAtChannel(in_cPlayTime, ref ref_MidiEventList, l_bSendMidiCh);
                 SendResetAllControllerAtChannel(in_cPlayTime, ref ref_MidiEventList, l_bSendMidiCh);
             }
-            byte160 = null;
+            l_bSendMidiChList = null;
         }
 
         /// <summary>
@@ -1130,11 +1130,11 @@ namespace DataGuitarist
         /// </summary>
         private void SendBendRange(CPlayTime in_cPlayTime, ref List<CNOTEEVENT> ref_MidiEventList)
         {
-            byte[] byte160 = new byte[16];
-            byte bUsingMidiChannel = GetSendMidiChannelList(ref byte160);
+            byte[] l_bSendMidiChList = new byte[16];
+            byte bUsingMidiChannel = GetSendMidiChannelList(ref l_bSendMidiChList);
             for (byte l_byteMidiChLoop = 0; l_byteMidiChLoop < bUsingMidiChannel; l_byteMidiChLoop++)
             {
-                byte l_bSendMidiCh = byte160[l_byteMidiChLoop];
+                byte l_bSendMidiCh = l_bSendMidiChList[l_byteMidiChLoop];
                 switch (m_cMidiSetting.m_cPitchOutType.m_bPitchOutType)
                 {
                     case EPitchOutType.PolyExUpOnly:
@@ -1151,7 +1151,7 @@ namespace DataGuitarist
                         break;
                 }
             }
-            byte160 = null;
+            l_bSendMidiChList = null;
         }
 
         /// <summary>
@@ -1710,17 +1710,17 @@ namespace DataGuitarist
 
             //Set tempo
             List<CNOTEEVENT> l_cMidiEvent = new List<CNOTEEVENT>();
-            CNOTEEVENT m_cMidiEvent = new CNOTEEVENT();
-            m_cMidiEvent.m_bStringNo = CNOTEEVENT.msc_bControlEvent;
-            m_cMidiEvent.m_iPlayTick480 = 0;
-            m_cMidiEvent.m_eEventType = MidiPlayState.eTempoChange;
-            m_cMidiEvent.m_iPlayTime = 0x00;
-            m_cMidiEvent.m_iPlayTick = 0x00;
-            m_cMidiEvent.m_bChannel = 0;
-            m_cMidiEvent.m_bData1 = 0;
-            m_cMidiEvent.m_bData2 = 0;
-            m_cMidiEvent.m_iTempo10Times = m_cPlayState.m_cTempo.m_iValue10Times;
-            l_cMidiEvent.Add(m_cMidiEvent);
+            CNOTEEVENT l_cTempoEvent = new CNOTEEVENT();
+            l_cTempoEvent.m_bStringNo = CNOTEEVENT.msc_bControlEvent;
+            l_cTempoEvent.m_iPlayTick480 = 0;
+            l_cTempoEvent.m_eEventType = MidiPlayState.eTempoChange;
+            l_cTempoEvent.m_iPlayTime = 0x00;
+            l_cTempoEvent.m_iPlayTick = 0x00;
+            l_cTempoEvent.m_bChannel = 0;
+            l_cTempoEvent.m_bData1 = 0;
+            l_cTempoEvent.m_bData2 = 0;
+            l_cTempoEvent.m_iTempo10Times = m_cPlayState.m_cTempo.m_iValue10Times;
+            l_cMidiEvent.Add(l_cTempoEvent);
 
             m_cPlayState.m_cPlayTime.m_iMakeTick480 = 10;
             // 再生開始時送信の設定があれば、音源設定を書き出す
@@ -1811,7 +1811,7 @@ namespace DataGuitarist
 
             // Converts the unpicked-tick setting to output time, used to end the short note of an
             // air pick.
-            Int32 l_iSmallestPicDiffTick480 = GetStrokeDiffTick480TimeFromTempo(m_cMidiSetting.m_cUnpickedTick.m_iTickCount);
+            Int32 l_iSmallestPickDiffTime = GetStrokeDiffTick480TimeFromTempo(m_cMidiSetting.m_cUnpickedTick.m_iTickCount);
             //PHLegato1Channel用の状態記録
             Prominy1ChannelControlStatus prominy1ChannelControlStatus = new Prominy1ChannelControlStatus();
 
@@ -1823,7 +1823,7 @@ namespace DataGuitarist
 
             // 次の演奏Tickのストローク開始までのTick480
             int iDiffStart480Tick = 0x00;
-            int iOffsetOutStart80Tick = 0x00;
+            int iDiffStartTime = 0x00;
             if (m_FretList.Count > iPickTickCount)
             {
                 STROKEUPDOWN l_eDefStrokeType = STROKEUPDOWN.E_NOSTROKE;
@@ -1843,7 +1843,7 @@ namespace DataGuitarist
                 // Past the end of the list, one grid tick (40) is assumed as the gap.
                 iDiffStart480Tick = 40;
             }
-            iOffsetOutStart80Tick = GetStrokeDiffTick480TimeFromTempo(iDiffStart480Tick);
+            iDiffStartTime = GetStrokeDiffTick480TimeFromTempo(iDiffStart480Tick);
 
             if (m_FretList.Count > in_cPlayTime.m_iMakeTickCount)
             {
@@ -1969,9 +1969,9 @@ namespace DataGuitarist
                     //必要な場合キュー登録
                     if (ENOTEOFFTYPE.E_NOTEOFF == l_FrPivot.l_eNoteOf || ENOTEOFFTYPE.E_DelayOFF == l_FrPivot.l_eNoteOf)
                     {
-                        CNOTEEVENT m_MidiEvent4 = new CNOTEEVENT();
+                        CNOTEEVENT l_cMidiEvent4 = new CNOTEEVENT();
 
-                        m_MidiEvent4.m_bStringNo = l_bStrokeOrderStringNo;
+                        l_cMidiEvent4.m_bStringNo = l_bStrokeOrderStringNo;
                         Int32 l_iTick480;
                         Int32 l_iTime;
                         // A normal note-off lands 1 Tick480 before the new note-on. A delayed off
@@ -1994,42 +1994,42 @@ namespace DataGuitarist
                         else
                         {
                             l_iTick480 = in_cPlayTime.m_iMakeTick480 + iDiffStart480Tick - 1;
-                            l_iTime = in_cPlayTime.m_iLastOutTime + iOffsetOutStart80Tick - 1;
+                            l_iTime = in_cPlayTime.m_iLastOutTime + iDiffStartTime - 1;
                         }
-                        m_MidiEvent4.m_iPlayTick480 = l_iTick480;
-                        m_MidiEvent4.m_iPlayTime = l_iTime;
-                        m_MidiEvent4.m_eEventType = MidiPlayState.eNoteOff;
-                        m_MidiEvent4.m_bChannel = l_bSendMidiCh;
+                        l_cMidiEvent4.m_iPlayTick480 = l_iTick480;
+                        l_cMidiEvent4.m_iPlayTime = l_iTime;
+                        l_cMidiEvent4.m_eEventType = MidiPlayState.eNoteOff;
+                        l_cMidiEvent4.m_bChannel = l_bSendMidiCh;
                         // Note number = sounding fret + open-string note. This must use the
                         // pre-update m_bNoteOnFretNo, which is why this runs before the state is
                         // saved below.
-                        m_MidiEvent4.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
-                        m_MidiEvent4.m_bData2 = 0;
+                        l_cMidiEvent4.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
+                        l_cMidiEvent4.m_bData2 = 0;
 
-                        readFretList.Add(m_MidiEvent4);
+                        readFretList.Add(l_cMidiEvent4);
 
                         // Any bend on the old note is reset at the same moment as its note-off, so
                         // the next note starts unbent.
                         if (l_FrPivot.l_bPitch0)
                         {
-                            CNOTEEVENT m_MidiEvent5 = new CNOTEEVENT();
-                            m_MidiEvent5.m_bStringNo = l_bStrokeOrderStringNo;
-                            m_MidiEvent5.m_iPlayTick480 = l_iTick480;
-                            m_MidiEvent5.m_iPlayTime = l_iTime;
-                            m_MidiEvent5.m_bChannel = l_bSendMidiCh;
+                            CNOTEEVENT l_cMidiEvent5 = new CNOTEEVENT();
+                            l_cMidiEvent5.m_bStringNo = l_bStrokeOrderStringNo;
+                            l_cMidiEvent5.m_iPlayTick480 = l_iTick480;
+                            l_cMidiEvent5.m_iPlayTime = l_iTime;
+                            l_cMidiEvent5.m_bChannel = l_bSendMidiCh;
                             if (EPitchOutType.PitchBend == m_cMidiSetting.m_cPitchOutType.m_bPitchOutType)
                             {
-                                m_MidiEvent5.m_eEventType = MidiPlayState.ePitchBend;
-                                m_MidiEvent5.m_bData1 = 0x00;
-                                m_MidiEvent5.m_bData2 = 0x40;
+                                l_cMidiEvent5.m_eEventType = MidiPlayState.ePitchBend;
+                                l_cMidiEvent5.m_bData1 = 0x00;
+                                l_cMidiEvent5.m_bData2 = 0x40;
                             }
                             else
                             {
-                                m_MidiEvent5.m_eEventType = MidiPlayState.ePolyKeyPress;
-                                m_MidiEvent5.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
-                                m_MidiEvent5.m_bData2 = 0x00;
+                                l_cMidiEvent5.m_eEventType = MidiPlayState.ePolyKeyPress;
+                                l_cMidiEvent5.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
+                                l_cMidiEvent5.m_bData2 = 0x00;
                             }
-                            readFretList.Add(m_MidiEvent5);
+                            readFretList.Add(l_cMidiEvent5);
                         }
                         //PHLegato6Channelのハンマリング・スライド用コントロール
                         if (EPitchOutType.PHLegato6Channel == m_cMidiSetting.m_cPitchOutType.m_bPitchOutType)
@@ -2037,35 +2037,35 @@ namespace DataGuitarist
                             if ((EPLAYEVENTTYPE.E_HAMMNOTEON == l_FrPivot.l_ePlayEvent ||
                               EPLAYEVENTTYPE.E_SLIDENOTEON == l_FrPivot.l_ePlayEvent))
                             {
-                                CNOTEEVENT m_MidiEvent9 = new CNOTEEVENT();
-                                m_MidiEvent9.m_bStringNo = l_bStrokeOrderStringNo;
+                                CNOTEEVENT l_cMidiEvent9 = new CNOTEEVENT();
+                                l_cMidiEvent9.m_bStringNo = l_bStrokeOrderStringNo;
                                 // For 6-channel legato, CC 45 and then CC 31 are sent at 8 and 6
                                 // Tick480 before the note, so they arrive before the note they act
                                 // on. CC 31 is 1 for a slide and 2 for a hammer.
-                                m_MidiEvent9.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value - 8;
-                                m_MidiEvent9.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue - 8;
-                                m_MidiEvent9.m_eEventType = MidiPlayState.eControlChange;
-                                m_MidiEvent9.m_bChannel = l_bSendMidiCh;
-                                m_MidiEvent9.m_bData1 = 0x2D;
-                                m_MidiEvent9.m_bData2 = 0x00;
-                                readFretList.Add(m_MidiEvent9);
+                                l_cMidiEvent9.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value - 8;
+                                l_cMidiEvent9.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue - 8;
+                                l_cMidiEvent9.m_eEventType = MidiPlayState.eControlChange;
+                                l_cMidiEvent9.m_bChannel = l_bSendMidiCh;
+                                l_cMidiEvent9.m_bData1 = 0x2D;
+                                l_cMidiEvent9.m_bData2 = 0x00;
+                                readFretList.Add(l_cMidiEvent9);
 
-                                CNOTEEVENT m_MidiEvent7 = new CNOTEEVENT();
-                                m_MidiEvent7.m_bStringNo = l_bStrokeOrderStringNo;
-                                m_MidiEvent7.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value - 6;
-                                m_MidiEvent7.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue - 6;
-                                m_MidiEvent7.m_eEventType = MidiPlayState.eControlChange;
-                                m_MidiEvent7.m_bChannel = l_bSendMidiCh;
-                                m_MidiEvent7.m_bData1 = 0x1F;
+                                CNOTEEVENT l_cMidiEvent7 = new CNOTEEVENT();
+                                l_cMidiEvent7.m_bStringNo = l_bStrokeOrderStringNo;
+                                l_cMidiEvent7.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value - 6;
+                                l_cMidiEvent7.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue - 6;
+                                l_cMidiEvent7.m_eEventType = MidiPlayState.eControlChange;
+                                l_cMidiEvent7.m_bChannel = l_bSendMidiCh;
+                                l_cMidiEvent7.m_bData1 = 0x1F;
                                 if (EPLAYEVENTTYPE.E_SLIDENOTEON == l_FrPivot.l_ePlayEvent)
                                 {
-                                    m_MidiEvent7.m_bData2 = 01;
+                                    l_cMidiEvent7.m_bData2 = 01;
                                 }
                                 else
                                 {
-                                    m_MidiEvent7.m_bData2 = 02;
+                                    l_cMidiEvent7.m_bData2 = 02;
                                 }
-                                readFretList.Add(m_MidiEvent7);
+                                readFretList.Add(l_cMidiEvent7);
                             }
                         }
                     }
@@ -2123,22 +2123,22 @@ namespace DataGuitarist
                             {
                                 if (STROKEUPDOWN.E_UP == l_eNowStartStroke || STROKEUPDOWN.E_DOWN == l_eNowStartStroke)
                                 {
-                                    CNOTEEVENT m_MidiEventSt = new CNOTEEVENT();
-                                    m_MidiEventSt.m_bStringNo = l_bStrokeOrderStringNo;
-                                    m_MidiEventSt.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value - 2;
-                                    m_MidiEventSt.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue - 2;
-                                    m_MidiEventSt.m_eEventType = MidiPlayState.eControlChange;
-                                    m_MidiEventSt.m_bChannel = l_bSendMidiCh;
-                                    m_MidiEventSt.m_bData1 = 0x3A;
+                                    CNOTEEVENT l_cMidiEventSt = new CNOTEEVENT();
+                                    l_cMidiEventSt.m_bStringNo = l_bStrokeOrderStringNo;
+                                    l_cMidiEventSt.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value - 2;
+                                    l_cMidiEventSt.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue - 2;
+                                    l_cMidiEventSt.m_eEventType = MidiPlayState.eControlChange;
+                                    l_cMidiEventSt.m_bChannel = l_bSendMidiCh;
+                                    l_cMidiEventSt.m_bData1 = 0x3A;
                                     if (STROKEUPDOWN.E_UP == l_eNowStartStroke)
                                     {
-                                        m_MidiEventSt.m_bData2 = 110; //向きによってストローク強さを調整
+                                        l_cMidiEventSt.m_bData2 = 110; //向きによってストローク強さを調整
                                     }
                                     else
                                     {
-                                        m_MidiEventSt.m_bData2 = 80; //向きによってストローク強さを調整
+                                        l_cMidiEventSt.m_bData2 = 80; //向きによってストローク強さを調整
                                     }
-                                    readFretList.Add(m_MidiEventSt);
+                                    readFretList.Add(l_cMidiEventSt);
                                 }
                             }
                             if (EPitchOutType.PHLegato1Channel == m_cMidiSetting.m_cPitchOutType.m_bPitchOutType)
@@ -2154,13 +2154,13 @@ namespace DataGuitarist
                                 l_csMidiEvent11.m_bData2 = (byte)(110 - l_bStrokeOrderStringNo * 0x14);
                                 readFretList.Add(l_csMidiEvent11);
                             }
-                            CNOTEEVENT m_MidiEvent11 = new CNOTEEVENT();
-                            m_MidiEvent11.m_bStringNo = l_bStrokeOrderStringNo;
-                            m_MidiEvent11.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value; // フレット遷移が完了した後に、音を鳴らしたい
-                            m_MidiEvent11.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue;
-                            m_MidiEvent11.m_eEventType = MidiPlayState.eNoteOn;
-                            m_MidiEvent11.m_bChannel = l_bSendMidiCh;
-                            m_MidiEvent11.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
+                            CNOTEEVENT l_cMidiEvent11 = new CNOTEEVENT();
+                            l_cMidiEvent11.m_bStringNo = l_bStrokeOrderStringNo;
+                            l_cMidiEvent11.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value; // フレット遷移が完了した後に、音を鳴らしたい
+                            l_cMidiEvent11.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue;
+                            l_cMidiEvent11.m_eEventType = MidiPlayState.eNoteOn;
+                            l_cMidiEvent11.m_bChannel = l_bSendMidiCh;
+                            l_cMidiEvent11.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
                             // Picked notes store their velocity. Hammers and slides reuse it,
                             // since they have no pick strength of their own.
                             if (EPLAYEVENTTYPE.E_NOTEON == l_FrPivot.l_ePlayEvent)
@@ -2173,8 +2173,8 @@ namespace DataGuitarist
                                 //ハンマリング・スライドは、直前のピッキングのベロシティで鳴らす
                                 bPickStrenth = m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bFoceNoteOnVelocity;
                             }
-                            m_MidiEvent11.m_bData2 = bPickStrenth;
-                            readFretList.Add(m_MidiEvent11);
+                            l_cMidiEvent11.m_bData2 = bPickStrenth;
+                            readFretList.Add(l_cMidiEvent11);
 
                             //演奏状態更新
                             m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_sStatus = l_FrPivot.l_eNxtSts;
@@ -2205,55 +2205,55 @@ namespace DataGuitarist
                                 // For 6-channel legato, CC 1 is raised 2 Tick480 before the
                                 // air-pick note (64 for a right-hand mute, 127 for a left-hand
                                 // mute) and returned to 0 5 Tick480 after it.
-                                CNOTEEVENT m_MidiEvent12 = new CNOTEEVENT();
-                                m_MidiEvent12.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value - 2;
-                                m_MidiEvent12.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue - 2;
-                                m_MidiEvent12.m_bStringNo = l_bStrokeOrderStringNo;
-                                m_MidiEvent12.m_eEventType = MidiPlayState.eControlChange;
-                                m_MidiEvent12.m_bChannel = l_bSendMidiCh;
-                                m_MidiEvent12.m_bData1 = 0x01; // ミュート
+                                CNOTEEVENT l_cMidiEvent12 = new CNOTEEVENT();
+                                l_cMidiEvent12.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value - 2;
+                                l_cMidiEvent12.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue - 2;
+                                l_cMidiEvent12.m_bStringNo = l_bStrokeOrderStringNo;
+                                l_cMidiEvent12.m_eEventType = MidiPlayState.eControlChange;
+                                l_cMidiEvent12.m_bChannel = l_bSendMidiCh;
+                                l_cMidiEvent12.m_bData1 = 0x01; // ミュート
                                 if (EPLAYEVENTTYPE.E_AIRPICKRIGHTMUTE == l_FrPivot.l_ePlayEvent)
 
                                 {
-                                    m_MidiEvent12.m_bData2 = 64;
+                                    l_cMidiEvent12.m_bData2 = 64;
                                 }
                                 else
                                 {
-                                    m_MidiEvent12.m_bData2 = 127;
+                                    l_cMidiEvent12.m_bData2 = 127;
                                 }
-                                readFretList.Add(m_MidiEvent12);
+                                readFretList.Add(l_cMidiEvent12);
                                 //ミュートを元に戻す
-                                CNOTEEVENT m_MidiEvent13 = new CNOTEEVENT();
-                                m_MidiEvent13.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value + 5;
-                                m_MidiEvent13.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue + 5;
-                                m_MidiEvent13.m_bStringNo = m_MidiEvent12.m_bStringNo;
-                                m_MidiEvent13.m_eEventType = m_MidiEvent12.m_eEventType;
-                                m_MidiEvent13.m_bChannel = m_MidiEvent12.m_bChannel;
-                                m_MidiEvent13.m_bData1 = m_MidiEvent12.m_bData1;
-                                m_MidiEvent13.m_bData2 = 0x00;
-                                readFretList.Add(m_MidiEvent13);
+                                CNOTEEVENT l_cMidiEvent13 = new CNOTEEVENT();
+                                l_cMidiEvent13.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value + 5;
+                                l_cMidiEvent13.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue + 5;
+                                l_cMidiEvent13.m_bStringNo = l_cMidiEvent12.m_bStringNo;
+                                l_cMidiEvent13.m_eEventType = l_cMidiEvent12.m_eEventType;
+                                l_cMidiEvent13.m_bChannel = l_cMidiEvent12.m_bChannel;
+                                l_cMidiEvent13.m_bData1 = l_cMidiEvent12.m_bData1;
+                                l_cMidiEvent13.m_bData2 = 0x00;
+                                readFretList.Add(l_cMidiEvent13);
                             }
-                            CNOTEEVENT m_MidiEvent14 = new CNOTEEVENT();
-                            m_MidiEvent14.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value;
-                            m_MidiEvent14.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue;
-                            m_MidiEvent14.m_eEventType = MidiPlayState.eNoteOn;
-                            m_MidiEvent14.m_bStringNo = l_bStrokeOrderStringNo;
-                            m_MidiEvent14.m_bChannel = l_bSendMidiCh;
-                            m_MidiEvent14.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
-                            m_MidiEvent14.m_bData2 = bPickStrenth;
-                            readFretList.Add(m_MidiEvent14);
+                            CNOTEEVENT l_cMidiEvent14 = new CNOTEEVENT();
+                            l_cMidiEvent14.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value;
+                            l_cMidiEvent14.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue;
+                            l_cMidiEvent14.m_eEventType = MidiPlayState.eNoteOn;
+                            l_cMidiEvent14.m_bStringNo = l_bStrokeOrderStringNo;
+                            l_cMidiEvent14.m_bChannel = l_bSendMidiCh;
+                            l_cMidiEvent14.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
+                            l_cMidiEvent14.m_bData2 = bPickStrenth;
+                            readFretList.Add(l_cMidiEvent14);
                             //空ピックの音を止める
-                            CNOTEEVENT m_MidiEvent15 = new CNOTEEVENT();
+                            CNOTEEVENT l_cMidiEvent15 = new CNOTEEVENT();
                             // The short note's length is the unpicked-tick setting in Tick480 for
                             // the SMF, and the same value converted to time for the live queue.
-                            m_MidiEvent15.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value + m_cMidiSetting.m_cUnpickedTick.m_iTickCount;
-                            m_MidiEvent15.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue + l_iSmallestPicDiffTick480;
-                            m_MidiEvent15.m_eEventType = MidiPlayState.eNoteOff;
-                            m_MidiEvent15.m_bStringNo = m_MidiEvent14.m_bStringNo;
-                            m_MidiEvent15.m_bChannel = m_MidiEvent14.m_bChannel;
-                            m_MidiEvent15.m_bData1 = m_MidiEvent14.m_bData1;
-                            m_MidiEvent15.m_bData2 = 0x00;
-                            readFretList.Add(m_MidiEvent15);
+                            l_cMidiEvent15.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + arpeggioTick480Value + m_cMidiSetting.m_cUnpickedTick.m_iTickCount;
+                            l_cMidiEvent15.m_iPlayTime = in_cPlayTime.m_iLastOutTime + arpeggioTimeValue + l_iSmallestPickDiffTime;
+                            l_cMidiEvent15.m_eEventType = MidiPlayState.eNoteOff;
+                            l_cMidiEvent15.m_bStringNo = l_cMidiEvent14.m_bStringNo;
+                            l_cMidiEvent15.m_bChannel = l_cMidiEvent14.m_bChannel;
+                            l_cMidiEvent15.m_bData1 = l_cMidiEvent14.m_bData1;
+                            l_cMidiEvent15.m_bData2 = 0x00;
+                            readFretList.Add(l_cMidiEvent15);
 
                             //演奏状態更新
                             m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_sStatus = l_FrPivot.l_eNxtSts;
@@ -2271,29 +2271,29 @@ namespace DataGuitarist
                         // gap leaves the string in its current state and sends nothing.
                         if (0 <= iDiffStart480Tick)
                         {
-                            CNOTEEVENT m_MidiEvent16 = new CNOTEEVENT();
-                            m_MidiEvent16.m_bStringNo = l_bStrokeOrderStringNo;
-                            m_MidiEvent16.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
-                            m_MidiEvent16.m_iPlayTime = in_cPlayTime.m_iLastOutTime;
-                            m_MidiEvent16.m_bChannel = l_bSendMidiCh;
+                            CNOTEEVENT l_cMidiEvent16 = new CNOTEEVENT();
+                            l_cMidiEvent16.m_bStringNo = l_bStrokeOrderStringNo;
+                            l_cMidiEvent16.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
+                            l_cMidiEvent16.m_iPlayTime = in_cPlayTime.m_iLastOutTime;
+                            l_cMidiEvent16.m_bChannel = l_bSendMidiCh;
                             if (EPitchOutType.PitchBend == m_cMidiSetting.m_cPitchOutType.m_bPitchOutType)
                             {
                                 byte[] bendValue = new byte[2];
                                 // The bend size is the difference between the fret now held and
                                 // the fret the note started on.
                                 this.getBendValue(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo, m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bFretNo, ref bendValue);
-                                m_MidiEvent16.m_eEventType = MidiPlayState.ePitchBend;
-                                m_MidiEvent16.m_bData1 = bendValue[0];
-                                m_MidiEvent16.m_bData2 = bendValue[1];
+                                l_cMidiEvent16.m_eEventType = MidiPlayState.ePitchBend;
+                                l_cMidiEvent16.m_bData1 = bendValue[0];
+                                l_cMidiEvent16.m_bData2 = bendValue[1];
                             }
                             else
                             {
                                 byte bendValue = this.getPolyPressBendValue(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo, m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bFretNo);
-                                m_MidiEvent16.m_eEventType = MidiPlayState.ePolyKeyPress;
-                                m_MidiEvent16.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
-                                m_MidiEvent16.m_bData2 = bendValue;
+                                l_cMidiEvent16.m_eEventType = MidiPlayState.ePolyKeyPress;
+                                l_cMidiEvent16.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[l_bStrokeOrderStringNo]);
+                                l_cMidiEvent16.m_bData2 = bendValue;
                             }
-                            readFretList.Add(m_MidiEvent16);
+                            readFretList.Add(l_cMidiEvent16);
 
                             //演奏状態更新
                             m_cPlayState.m_sPlayStringStatus[l_bStrokeOrderStringNo].m_sStatus = l_FrPivot.l_eNxtSts;
@@ -2416,51 +2416,51 @@ namespace DataGuitarist
                         PHHammOrPullMute.eAirPick == phHammOrPullMute ||
                         PHHammOrPullMute.eHummOrPull == phHammOrPullMute)
                     {
-                        CNOTEEVENT m_MidiEventMHpOn = new CNOTEEVENT();
-                        m_MidiEventMHpOn.m_bStringNo = CNOTEEVENT.msc_bControlEvent;
-                        m_MidiEventMHpOn.m_eEventType = MidiPlayState.eControlChange;
-                        m_MidiEventMHpOn.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + prominy1ChannelControlStatus.m_iSmallestTick480 - 2;
-                        m_MidiEventMHpOn.m_iPlayTime = in_cPlayTime.m_iLastOutTime + prominy1ChannelControlStatus.m_iSmallestTime - 2;
+                        CNOTEEVENT l_cMidiEventMHpOn = new CNOTEEVENT();
+                        l_cMidiEventMHpOn.m_bStringNo = CNOTEEVENT.msc_bControlEvent;
+                        l_cMidiEventMHpOn.m_eEventType = MidiPlayState.eControlChange;
+                        l_cMidiEventMHpOn.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + prominy1ChannelControlStatus.m_iSmallestTick480 - 2;
+                        l_cMidiEventMHpOn.m_iPlayTime = in_cPlayTime.m_iLastOutTime + prominy1ChannelControlStatus.m_iSmallestTime - 2;
 
-                        m_MidiEventMHpOn.m_bChannel = prominy1ChannelControlStatus.m_b1StringMidiChannel;
+                        l_cMidiEventMHpOn.m_bChannel = prominy1ChannelControlStatus.m_b1StringMidiChannel;
                         if (PHHammOrPullMute.eHummOrPull == phHammOrPullMute)
                         {
-                            m_MidiEventMHpOn.m_bData1 = 0x0F; //Hmmメーター
+                            l_cMidiEventMHpOn.m_bData1 = 0x0F; //Hmmメーター
                             // A hammer (fret rising) sends 40 on CC 15 and a pull (fret falling)
                             // sends 80. When the strings disagree, the last string in order
                             // decides.
                             if (bMultiHamm)
                             {
-                                m_MidiEventMHpOn.m_bData2 = 40; //強さを調整
+                                l_cMidiEventMHpOn.m_bData2 = 40; //強さを調整
                             }
                             else
                             {
-                                m_MidiEventMHpOn.m_bData2 = 80; //強さを調整
+                                l_cMidiEventMHpOn.m_bData2 = 80; //強さを調整
                             }
                         }
                         else
                         {
-                            m_MidiEventMHpOn.m_bData1 = 0x01; //Muteメーター
+                            l_cMidiEventMHpOn.m_bData1 = 0x01; //Muteメーター
                             if (PHHammOrPullMute.eAirPickRightMute == phHammOrPullMute)
                             {
-                                m_MidiEventMHpOn.m_bData2 = 64; //強さを調整
+                                l_cMidiEventMHpOn.m_bData2 = 64; //強さを調整
                             }
                             else
                             {
-                                m_MidiEventMHpOn.m_bData2 = 127; //強さを調整
+                                l_cMidiEventMHpOn.m_bData2 = 127; //強さを調整
                             }
                         }
-                        readFretList.Add(m_MidiEventMHpOn);
+                        readFretList.Add(l_cMidiEventMHpOn);
 
-                        CNOTEEVENT m_MidiEventMHpOff = new CNOTEEVENT();
-                        m_MidiEventMHpOff.m_bStringNo = m_MidiEventMHpOn.m_bStringNo;
-                        m_MidiEventMHpOff.m_eEventType = m_MidiEventMHpOn.m_eEventType;
-                        m_MidiEventMHpOff.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 - prominy1ChannelControlStatus.m_iSmallestTick480 + 2;
-                        m_MidiEventMHpOff.m_iPlayTime = in_cPlayTime.m_iLastOutTime - prominy1ChannelControlStatus.m_iSmallestTime + 2;
-                        m_MidiEventMHpOff.m_bChannel = m_MidiEventMHpOn.m_bChannel;
-                        m_MidiEventMHpOff.m_bData1 = m_MidiEventMHpOn.m_bData1;
-                        m_MidiEventMHpOff.m_bData2 = 0x00;
-                        readFretList.Add(m_MidiEventMHpOff);
+                        CNOTEEVENT l_cMidiEventMHpOff = new CNOTEEVENT();
+                        l_cMidiEventMHpOff.m_bStringNo = l_cMidiEventMHpOn.m_bStringNo;
+                        l_cMidiEventMHpOff.m_eEventType = l_cMidiEventMHpOn.m_eEventType;
+                        l_cMidiEventMHpOff.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 - prominy1ChannelControlStatus.m_iSmallestTick480 + 2;
+                        l_cMidiEventMHpOff.m_iPlayTime = in_cPlayTime.m_iLastOutTime - prominy1ChannelControlStatus.m_iSmallestTime + 2;
+                        l_cMidiEventMHpOff.m_bChannel = l_cMidiEventMHpOn.m_bChannel;
+                        l_cMidiEventMHpOff.m_bData1 = l_cMidiEventMHpOn.m_bData1;
+                        l_cMidiEventMHpOff.m_bData2 = 0x00;
+                        readFretList.Add(l_cMidiEventMHpOff);
                     }
 
                     // In a hammer or pull on the single channel, strings that were ringing but are
@@ -2472,25 +2472,25 @@ namespace DataGuitarist
                         {
                             if (bNoteOn[l_byteNoteLoop] && !bNoteOff[l_byteNoteLoop])
                             {
-                                CNOTEEVENT m_MidiEvent22On = new CNOTEEVENT();
-                                m_MidiEvent22On.m_bStringNo = l_byteNoteLoop;
-                                m_MidiEvent22On.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + prominy1ChannelControlStatus.m_iSmallestTick480 - 2;
-                                m_MidiEvent22On.m_iPlayTime = in_cPlayTime.m_iLastOutTime + prominy1ChannelControlStatus.m_iSmallestTime - 2;
-                                m_MidiEvent22On.m_eEventType = MidiPlayState.eNoteOn;
-                                m_MidiEvent22On.m_bChannel = prominy1ChannelControlStatus.m_b1StringMidiChannel;
-                                m_MidiEvent22On.m_bData1 = m_StringStopNoteNoList[l_byteNoteLoop];
-                                m_MidiEvent22On.m_bData2 = 0x7F;
-                                readFretList.Add(m_MidiEvent22On);
+                                CNOTEEVENT l_cMidiEvent22On = new CNOTEEVENT();
+                                l_cMidiEvent22On.m_bStringNo = l_byteNoteLoop;
+                                l_cMidiEvent22On.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 + prominy1ChannelControlStatus.m_iSmallestTick480 - 2;
+                                l_cMidiEvent22On.m_iPlayTime = in_cPlayTime.m_iLastOutTime + prominy1ChannelControlStatus.m_iSmallestTime - 2;
+                                l_cMidiEvent22On.m_eEventType = MidiPlayState.eNoteOn;
+                                l_cMidiEvent22On.m_bChannel = prominy1ChannelControlStatus.m_b1StringMidiChannel;
+                                l_cMidiEvent22On.m_bData1 = m_StringStopNoteNoList[l_byteNoteLoop];
+                                l_cMidiEvent22On.m_bData2 = 0x7F;
+                                readFretList.Add(l_cMidiEvent22On);
 
-                                CNOTEEVENT m_MidiEvent22Off = new CNOTEEVENT();
-                                m_MidiEvent22Off.m_bStringNo = m_MidiEvent22On.m_bStringNo;
-                                m_MidiEvent22Off.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 - prominy1ChannelControlStatus.m_iSmallestTick480 + 2;
-                                m_MidiEvent22Off.m_iPlayTime = in_cPlayTime.m_iLastOutTime - prominy1ChannelControlStatus.m_iSmallestTime + 2;
-                                m_MidiEvent22Off.m_eEventType = MidiPlayState.eNoteOff;
-                                m_MidiEvent22Off.m_bChannel = m_MidiEvent22On.m_bChannel;
-                                m_MidiEvent22Off.m_bData1 = m_MidiEvent22On.m_bData1;
-                                m_MidiEvent22Off.m_bData2 = 0x00;
-                                readFretList.Add(m_MidiEvent22Off);
+                                CNOTEEVENT l_cMidiEvent22Off = new CNOTEEVENT();
+                                l_cMidiEvent22Off.m_bStringNo = l_cMidiEvent22On.m_bStringNo;
+                                l_cMidiEvent22Off.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480 - prominy1ChannelControlStatus.m_iSmallestTick480 + 2;
+                                l_cMidiEvent22Off.m_iPlayTime = in_cPlayTime.m_iLastOutTime - prominy1ChannelControlStatus.m_iSmallestTime + 2;
+                                l_cMidiEvent22Off.m_eEventType = MidiPlayState.eNoteOff;
+                                l_cMidiEvent22Off.m_bChannel = l_cMidiEvent22On.m_bChannel;
+                                l_cMidiEvent22Off.m_bData1 = l_cMidiEvent22On.m_bData1;
+                                l_cMidiEvent22Off.m_bData2 = 0x00;
+                                readFretList.Add(l_cMidiEvent22Off);
                             }
                         }
                     }
@@ -2728,19 +2728,19 @@ namespace DataGuitarist
                 if (STSTATUS.Z_ON == l_sNowStSts ||
                     STSTATUS.Z_ONPITCH == l_sNowStSts)
                 {
-                    CNOTEEVENT m_MidiEvent23 = new CNOTEEVENT();
+                    CNOTEEVENT l_cMidiEvent23 = new CNOTEEVENT();
 
-                    m_MidiEvent23.m_bStringNo = bStringNo;
-                    m_MidiEvent23.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
+                    l_cMidiEvent23.m_bStringNo = bStringNo;
+                    l_cMidiEvent23.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
 
-                    m_MidiEvent23.m_iPlayTime = in_cPlayTime.m_iLastOutTime++; //1msずつ時間をずらす
-                    m_MidiEvent23.m_eEventType = MidiPlayState.eNoteOff;
-                    m_MidiEvent23.m_bChannel = m_cMidiSetting.m_cStringMidiChannel.m_bChannel[bStringNo];
+                    l_cMidiEvent23.m_iPlayTime = in_cPlayTime.m_iLastOutTime++; //1msずつ時間をずらす
+                    l_cMidiEvent23.m_eEventType = MidiPlayState.eNoteOff;
+                    l_cMidiEvent23.m_bChannel = m_cMidiSetting.m_cStringMidiChannel.m_bChannel[bStringNo];
 
                     //NoteOFFは、演奏しているフレット位置で決まる
-                    m_MidiEvent23.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[bStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[bStringNo]);
-                    m_MidiEvent23.m_bData2 = 0;
-                    ref_MidiEventList.Add(m_MidiEvent23);
+                    l_cMidiEvent23.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[bStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[bStringNo]);
+                    l_cMidiEvent23.m_bData2 = 0;
+                    ref_MidiEventList.Add(l_cMidiEvent23);
                 }
                 //ピッチベンド
                 if (STSTATUS.Z_ONPITCH == l_sNowStSts)
@@ -2748,34 +2748,34 @@ namespace DataGuitarist
                     if (m_cMidiSetting.m_cPitchOutType.m_bPitchOutType == EPitchOutType.PolyExUpOnly ||
                         m_cMidiSetting.m_cPitchOutType.m_bPitchOutType == EPitchOutType.PolyExDownOnly)
                     {
-                        CNOTEEVENT m_MidiEvent24 = new CNOTEEVENT();
+                        CNOTEEVENT l_cMidiEvent24 = new CNOTEEVENT();
 
-                        m_MidiEvent24.m_bStringNo = bStringNo;
-                        m_MidiEvent24.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
+                        l_cMidiEvent24.m_bStringNo = bStringNo;
+                        l_cMidiEvent24.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
 
-                        m_MidiEvent24.m_iPlayTime = in_cPlayTime.m_iLastOutTime++; //1msずつ時間をずらす
-                        m_MidiEvent24.m_eEventType = MidiPlayState.ePolyKeyPress;
-                        m_MidiEvent24.m_bChannel = m_cMidiSetting.m_cStringMidiChannel.m_bChannel[bStringNo];
-                        m_MidiEvent24.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[bStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[bStringNo]);
-                        m_MidiEvent24.m_bData2 = 0x00;
-                        ref_MidiEventList.Add(m_MidiEvent24);
+                        l_cMidiEvent24.m_iPlayTime = in_cPlayTime.m_iLastOutTime++; //1msずつ時間をずらす
+                        l_cMidiEvent24.m_eEventType = MidiPlayState.ePolyKeyPress;
+                        l_cMidiEvent24.m_bChannel = m_cMidiSetting.m_cStringMidiChannel.m_bChannel[bStringNo];
+                        l_cMidiEvent24.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[bStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[bStringNo]);
+                        l_cMidiEvent24.m_bData2 = 0x00;
+                        ref_MidiEventList.Add(l_cMidiEvent24);
                     }
                     else
                     {
-                        CNOTEEVENT m_MidiEvent24 = new CNOTEEVENT();
+                        CNOTEEVENT l_cMidiEvent24 = new CNOTEEVENT();
 
-                        m_MidiEvent24.m_bStringNo = bStringNo;
-                        m_MidiEvent24.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
+                        l_cMidiEvent24.m_bStringNo = bStringNo;
+                        l_cMidiEvent24.m_iPlayTick480 = in_cPlayTime.m_iMakeTick480;
 
-                        m_MidiEvent24.m_iPlayTime = in_cPlayTime.m_iLastOutTime++; //1msずつ時間をずらす
-                        m_MidiEvent24.m_eEventType = MidiPlayState.ePitchBend;
-                        m_MidiEvent24.m_bChannel = m_cMidiSetting.m_cStringMidiChannel.m_bChannel[bStringNo];
-                        m_MidiEvent24.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[bStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[bStringNo]);
+                        l_cMidiEvent24.m_iPlayTime = in_cPlayTime.m_iLastOutTime++; //1msずつ時間をずらす
+                        l_cMidiEvent24.m_eEventType = MidiPlayState.ePitchBend;
+                        l_cMidiEvent24.m_bChannel = m_cMidiSetting.m_cStringMidiChannel.m_bChannel[bStringNo];
+                        l_cMidiEvent24.m_bData1 = (byte)(m_cPlayState.m_sPlayStringStatus[bStringNo].m_bNoteOnFretNo + m_cMidiSetting.m_cOpenNoteNumber.m_bDefNum[bStringNo]);
                         // The centre value overwrites the note number written on the line above,
                         // so the pitch wheel returns to 8192.
-                        m_MidiEvent24.m_bData1 = 0x00; //ピッチベンド中央値の下位
-                        m_MidiEvent24.m_bData2 = 0x40; //ピッチベンド中央値の上位
-                        ref_MidiEventList.Add(m_MidiEvent24);
+                        l_cMidiEvent24.m_bData1 = 0x00; //ピッチベンド中央値の下位
+                        l_cMidiEvent24.m_bData2 = 0x40; //ピッチベンド中央値の上位
+                        ref_MidiEventList.Add(l_cMidiEvent24);
                     }
                 }
                 //演奏状態をOFFにする
@@ -2826,10 +2826,10 @@ namespace DataGuitarist
         /// </summary>
         /// <param name="in_StrokeString"></param>
         /// <returns></returns>
-        private int GetStringInterval(string in_StrokeString, out STROKEUPDOWN in_eDefStrokeType)
+        private int GetStringInterval(string in_StrokeString, out STROKEUPDOWN out_eDefStrokeType)
         {
             int Value = m_cMidiSetting.m_cStringIntervalSetting.m_iDefaultNo;
-            in_eDefStrokeType = STROKEUPDOWN.E_AUTO;
+            out_eDefStrokeType = STROKEUPDOWN.E_AUTO;
             if (0 != in_StrokeString.Length)
             {
                 int i = 0;
@@ -2839,11 +2839,11 @@ namespace DataGuitarist
                 {
                     if ('D' == l_cChar)
                     {
-                        in_eDefStrokeType = STROKEUPDOWN.E_DOWN;
+                        out_eDefStrokeType = STROKEUPDOWN.E_DOWN;
                     }
                     else if ('U' == l_cChar)
                     {
-                        in_eDefStrokeType = STROKEUPDOWN.E_UP;
+                        out_eDefStrokeType = STROKEUPDOWN.E_UP;
                     }
                     else
                     {
@@ -3232,8 +3232,8 @@ namespace DataGuitarist
         /// </summary>
         private int GetStrokeDiffTick480TimeFromTempo(int in_iDiffTick480)
         {
-            float _iReTimetByNewTick = in_iDiffTick480 * m_cPlayState.m_cTempo.m_fInterval / 40;
-            return ((int)_iReTimetByNewTick);
+            float _fReTimeByNewTick = in_iDiffTick480 * m_cPlayState.m_cTempo.m_fInterval / 40;
+            return ((int)_fReTimeByNewTick);
         }
 
         /// <summary>
